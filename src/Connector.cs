@@ -71,6 +71,48 @@ namespace OutlookToFM
         {
 
         }
+
+        /// <summary>
+        /// Adds the two buttons to the Standard toolbar and the submenu under Tools, and hooks
+        /// their clicks and the explorer's Close.
+        /// </summary>
+        public void OnStartupComplete(ref Array custom)
+        {
+            Helper.WriteInfoLog("OnStartupComplete");
+            try
+            {
+                activeExplorer = applicationObject.ActiveExplorer();
+                CommandBarControls standard = activeExplorer.CommandBars["Standard"].Controls;
+                exportMailsButton = AddButton(standard, exportMailsTag, new _CommandBarButtonEvents_ClickEventHandler(exportMails_Click));
+                exportFolerButton = AddButton(standard, exportFolderTag, new _CommandBarButtonEvents_ClickEventHandler(exportFolder_Click));
+                try
+                {
+                    // The icon gets a face only where AxHost can convert it to a COM picture.
+                    stdole.IPictureDisp face = MyHost.GetIPictureDispFromPicture(settings.Icon.ToBitmap());
+                    exportMailsButton.Style = MsoButtonStyle.msoButtonIconAndCaption;
+                    exportMailsButton.Picture = face;
+                    exportFolerButton.Style = MsoButtonStyle.msoButtonIconAndCaption;
+                    exportFolerButton.Picture = face;
+                }
+                catch(Exception excep)
+                {
+                    Helper.WriteToLog(excep);
+                }
+
+                tools = (CommandBarPopup) activeExplorer.CommandBars.ActiveMenuBar.Controls["Tools"];
+                submenu = (CommandBarPopup) tools.Controls.Add(MsoControlType.msoControlPopup, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, true);
+                submenu.Caption = productName;
+                exportMailsMenu = AddButton(submenu.Controls, exportMailsTag, new _CommandBarButtonEvents_ClickEventHandler(exportMails_Click));
+                exportFolerMenu = AddButton(submenu.Controls, exportFolderTag, new _CommandBarButtonEvents_ClickEventHandler(exportFolder_Click));
+                settingsMenu = AddButton(submenu.Controls, settingsTag, new _CommandBarButtonEvents_ClickEventHandler(settings_Click));
+
+                ((Microsoft.Office.Interop.Outlook.ExplorerEvents_Event) activeExplorer).Close += new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(Connector_ExplorerEvents_Event_Close);
+            }
+            catch(Exception excep)
+            {
+                Helper.WriteToLog(excep);
+            }
+        }
         
         public void OnBeginShutdown(ref Array custom)
         {
@@ -311,6 +353,17 @@ namespace OutlookToFM
         #endregion
 
         #region Helper Methods
+        /// <summary>
+        /// Adds a temporary button, captioned and tagged with the tag, that calls handler.
+        /// </summary>
+        private CommandBarButton AddButton(CommandBarControls controls, string tag, _CommandBarButtonEvents_ClickEventHandler handler)
+        {
+            CommandBarButton button = (CommandBarButton) controls.Add(MsoControlType.msoControlButton, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, true);
+            button.Caption = tag;
+            button.Tag = tag;
+            button.Click += handler;
+            return button;
+        }
         /// <summary>
         /// Joins the field values of each mail with fieldseperator, and the mails with
         /// mailseperator. With fields Subject and From, "|" and ";", two mails give
