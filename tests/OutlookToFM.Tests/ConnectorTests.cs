@@ -111,7 +111,7 @@ namespace OutlookToFM.Tests
             Array custom = new object[0];
             connector.OnDisconnection(ext_DisconnectMode.ext_dm_UserClosed, ref custom);
 
-            Assert.Equal(0, explorer.CommandBars["Standard"].Strip.Items.Count);
+            Assert.Empty(explorer.CommandBars["Standard"].Strip.Items);
             Assert.Null(Submenu()["Save mails to FM"]);
             Assert.Null(Submenu()["Save folder to FM"]);
             Assert.Null(Submenu()["Export FM Settings"]);
