@@ -119,7 +119,6 @@ namespace Microsoft.Office.Core
 
         public MsoButtonStyle Style
         {
-            get { return Item.DisplayStyle == ToolStripItemDisplayStyle.Text ? MsoButtonStyle.msoButtonCaption : MsoButtonStyle.msoButtonIconAndCaption; }
             set { Item.DisplayStyle = value == MsoButtonStyle.msoButtonCaption ? ToolStripItemDisplayStyle.Text : ToolStripItemDisplayStyle.ImageAndText; }
         }
 
