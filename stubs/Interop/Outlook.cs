@@ -83,19 +83,23 @@ namespace Microsoft.Office.Interop.Outlook
     }
 
     /// <summary>A 1-based collection, as Outlook's are.</summary>
-    public class Items
+    public class OneBased<T>
     {
-        public readonly List<object> List = new List<object>();
+        public readonly List<T> List = new List<T>();
 
         public int Count
         {
             get { return List.Count; }
         }
 
-        public object this[object Index]
+        public T this[object Index]
         {
             get { return List[Convert.ToInt32(Index) - 1]; }
         }
+    }
+
+    public class Items : OneBased<object>
+    {
     }
 
     public class Selection : Items
@@ -145,19 +149,8 @@ namespace Microsoft.Office.Interop.Outlook
         }
     }
 
-    public class Recipients
+    public class Recipients : OneBased<Recipient>
     {
-        public readonly List<Recipient> List = new List<Recipient>();
-
-        public int Count
-        {
-            get { return List.Count; }
-        }
-
-        public Recipient this[object Index]
-        {
-            get { return List[Convert.ToInt32(Index) - 1]; }
-        }
     }
 
     public class Recipient
@@ -166,19 +159,8 @@ namespace Microsoft.Office.Interop.Outlook
         public string Address;
     }
 
-    public class Attachments
+    public class Attachments : OneBased<Attachment>
     {
-        public readonly List<Attachment> List = new List<Attachment>();
-
-        public int Count
-        {
-            get { return List.Count; }
-        }
-
-        public Attachment this[object Index]
-        {
-            get { return List[Convert.ToInt32(Index) - 1]; }
-        }
     }
 
     public class Attachment
