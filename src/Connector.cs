@@ -148,10 +148,6 @@ namespace OutlookToFM
                     System.Runtime.InteropServices.Marshal.ReleaseComObject ( exportFolerMenu  ) ;
                 if ( settingsMenu != null)
                     System.Runtime.InteropServices.Marshal.ReleaseComObject ( settingsMenu  ) ;
-                if ( applicationObject != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject ( applicationObject  ) ;
-                if ( applicationObject != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject ( applicationObject  ) ;
 
                 applicationObject = null ;
                 addInInstance = null ; ;
@@ -374,6 +370,7 @@ namespace OutlookToFM
         {
             string[] fields = settings.GetSelectedFields();
             string result = "";
+            bool firstMail = true;
             for (int i = 0; i < selectedItems.Count; i++)
             {
                 string record="";
@@ -394,9 +391,10 @@ namespace OutlookToFM
                             record = record + settings.fieldseperator.Text + GetFieldValue(selItem,fields[j]);
                         }
                     }
-                    if ("" == result)
+                    if (firstMail)
                     {
                         result = record;
+                        firstMail = false;
                     }
                     else
                     {

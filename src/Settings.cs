@@ -388,7 +388,7 @@ namespace OutlookToFM
 		/// <summary>
 		/// Save xml doc to file
 		/// </summary>
-		private void SaveXmlDoc()
+		private bool SaveXmlDoc()
 		{
 			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 			System.Xml.XmlElement element = doc.CreateElement("MailCopier");
@@ -416,19 +416,22 @@ namespace OutlookToFM
 				element.AppendChild(GetXmlElement(doc,"flagicon",Convert.ToString(colorComboBox.SelectedIndex)));
 
 				doc.AppendChild(element);
-				// Errors are only logged, so the user is not told when saving fails.
+				// Errors are logged and shown, and false tells the caller that nothing was saved.
 				doc.Save(settingspath);
+				return true;
 			}
 			catch(Exception e) 
 			{
 				Helper.WriteToLog(e.Message);
+				MessageBox.Show("Settings cannot be saved [" + e.Message + "]");
+				return false;
 			}
 		}
 
 		private void save_Click(object sender, System.EventArgs e)
 		{
-			SaveXmlDoc();
-			this.Close();
+			if(SaveXmlDoc())
+				this.Close();
 		}
 
 		private void up_Click(object sender, System.EventArgs e)
@@ -571,6 +574,7 @@ namespace OutlookToFM
 		/// </summary>
 		private void LoadDefaultSelectedList()
 		{
+			selectedlist.Items.Clear();
 			fieldseperator.Text = "||";
 			mailseperator.Text = "**+**";
 			valueSeparator.Text = ",";
@@ -588,12 +592,23 @@ namespace OutlookToFM
 		private void export_Click(object sender, System.EventArgs e)
 		{
 			// Saving first makes the exported copy reflect what is currently in the dialog.
-			SaveXmlDoc();
+			if(!SaveXmlDoc())
+				return;
 			saveFileDialog.Filter = "All files (*.*)|*.*|Export to FM Settings files (*.xml)|*.xml";
 			saveFileDialog.FilterIndex = 2 ;
 			saveFileDialog.RestoreDirectory = true ;
 			if(DialogResult.OK == saveFileDialog.ShowDialog())
-				System.IO.File.Copy(settingspath,saveFileDialog.FileName,true);
+			{
+				try
+				{
+					System.IO.File.Copy(settingspath,saveFileDialog.FileName,true);
+				}
+				catch(Exception ex)
+				{
+					Helper.WriteToLog(ex.Message);
+					MessageBox.Show("Settings cannot be exported [" + ex.Message + "]");
+				}
+			}
 		}
 
 		private void import_Click(object sender, System.EventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Extensibility;
 using Microsoft.Office.Core;
@@ -86,6 +87,13 @@ namespace OutlookToFM.Tests
             for (int i = 1; i <= 3; i++)
                 Assert.Equal(OlFlagIcon.olRedFlagIcon, Saved(mailbox, i).FlagIcon);
             Assert.Equal(" [Exported to FM]", Saved(mailbox, 2).FlagRequest);
+
+            // Only BCC chosen: the first mail's record is empty and keeps its place.
+            ListBox fields = (ListBox)((Settings)typeof(Connector).GetField("settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(connector)).Controls["selectedlist"];
+            fields.Items.Clear();
+            fields.Items.Add("BCC");
+            Fresh.Dialogs(() => ((CommandBarButton)Submenu()["Save folder to FM"]).Item.PerformClick());
+            Assert.Equal(";assistant@example.com;", Clipboard.GetText());
         }
 
         [Fact]
