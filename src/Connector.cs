@@ -20,9 +20,9 @@ namespace OutlookToFM
         private object addInInstance ;
         private Microsoft.Office.Interop.Outlook.Explorer activeExplorer ;
         private CommandBarButton exportMailsButton ;
-        private CommandBarButton exportFolerButton ;
+        private CommandBarButton exportFolderButton ;
         private CommandBarButton exportMailsMenu ;
-        private CommandBarButton exportFolerMenu ;
+        private CommandBarButton exportFolderMenu ;
         private CommandBarButton settingsMenu ;
         private CommandBarPopup	tools ;
         private CommandBarPopup submenu ;
@@ -84,15 +84,15 @@ namespace OutlookToFM
                 activeExplorer = applicationObject.ActiveExplorer();
                 CommandBarControls standard = activeExplorer.CommandBars["Standard"].Controls;
                 exportMailsButton = AddButton(standard, exportMailsTag, new _CommandBarButtonEvents_ClickEventHandler(exportMails_Click));
-                exportFolerButton = AddButton(standard, exportFolderTag, new _CommandBarButtonEvents_ClickEventHandler(exportFolder_Click));
+                exportFolderButton = AddButton(standard, exportFolderTag, new _CommandBarButtonEvents_ClickEventHandler(exportFolder_Click));
                 try
                 {
                     // The icon gets a face only where AxHost can convert it to a COM picture.
                     stdole.IPictureDisp face = MyHost.GetIPictureDispFromPicture(settings.Icon.ToBitmap());
                     exportMailsButton.Style = MsoButtonStyle.msoButtonIconAndCaption;
                     exportMailsButton.Picture = face;
-                    exportFolerButton.Style = MsoButtonStyle.msoButtonIconAndCaption;
-                    exportFolerButton.Picture = face;
+                    exportFolderButton.Style = MsoButtonStyle.msoButtonIconAndCaption;
+                    exportFolderButton.Picture = face;
                 }
                 catch(Exception excep)
                 {
@@ -103,7 +103,7 @@ namespace OutlookToFM
                 submenu = (CommandBarPopup) tools.Controls.Add(MsoControlType.msoControlPopup, System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value, true);
                 submenu.Caption = productName;
                 exportMailsMenu = AddButton(submenu.Controls, exportMailsTag, new _CommandBarButtonEvents_ClickEventHandler(exportMails_Click));
-                exportFolerMenu = AddButton(submenu.Controls, exportFolderTag, new _CommandBarButtonEvents_ClickEventHandler(exportFolder_Click));
+                exportFolderMenu = AddButton(submenu.Controls, exportFolderTag, new _CommandBarButtonEvents_ClickEventHandler(exportFolder_Click));
                 settingsMenu = AddButton(submenu.Controls, settingsTag, new _CommandBarButtonEvents_ClickEventHandler(settings_Click));
 
                 ((Microsoft.Office.Interop.Outlook.ExplorerEvents_Event) activeExplorer).Close += new Microsoft.Office.Interop.Outlook.ExplorerEvents_CloseEventHandler(Connector_ExplorerEvents_Event_Close);
@@ -130,9 +130,9 @@ namespace OutlookToFM
             try
             {
                 exportMailsButton.Delete( System.Reflection.Missing.Value );
-                exportFolerButton.Delete( System.Reflection.Missing.Value );
+                exportFolderButton.Delete( System.Reflection.Missing.Value );
                 exportMailsMenu.Delete( System.Reflection.Missing.Value );
-                exportFolerMenu.Delete( System.Reflection.Missing.Value );
+                exportFolderMenu.Delete( System.Reflection.Missing.Value );
                 settingsMenu.Delete( System.Reflection.Missing.Value );
                 if ( applicationObject != null)
                     System.Runtime.InteropServices.Marshal.ReleaseComObject ( applicationObject ) ;
@@ -142,19 +142,19 @@ namespace OutlookToFM
                     System.Runtime.InteropServices.Marshal.ReleaseComObject ( exportMailsButton  ) ;
                 if ( exportMailsMenu != null)
                     System.Runtime.InteropServices.Marshal.ReleaseComObject ( exportMailsMenu  ) ;
-                if ( exportFolerButton != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject ( exportFolerButton  ) ;
-                if ( exportFolerMenu != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject ( exportFolerMenu  ) ;
+                if ( exportFolderButton != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject ( exportFolderButton  ) ;
+                if ( exportFolderMenu != null)
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject ( exportFolderMenu  ) ;
                 if ( settingsMenu != null)
                     System.Runtime.InteropServices.Marshal.ReleaseComObject ( settingsMenu  ) ;
 
                 applicationObject = null ;
-                addInInstance = null ; ;
+                addInInstance = null ;
                 exportMailsButton = null ;
-                exportFolerButton = null ;
+                exportFolderButton = null ;
                 exportMailsMenu = null ;
-                exportFolerMenu = null ;
+                exportFolderMenu = null ;
                 settingsMenu = null ;
                 Helper.WriteInfoLog("All cleaning successful");
                 // Forces a collection so that runtime wrappers no longer referenced release their
@@ -224,7 +224,7 @@ namespace OutlookToFM
                 Microsoft.Office.Interop.Outlook.Explorer exp;
                 exp = this.applicationObject.ActiveExplorer();
 
-                Microsoft.Office.Interop.Outlook.Items items = exp.CurrentFolder.Items; ;
+                Microsoft.Office.Interop.Outlook.Items items = exp.CurrentFolder.Items;
 
                 Helper.WriteInfoLog("Count of items: " + items.Count);
 
