@@ -36,7 +36,7 @@ namespace OutlookToFM
 		public System.Windows.Forms.TextBox launchProgram;
 		private System.Windows.Forms.Label label5;
 		private System.Windows.Forms.Button browse;
-		private System.Windows.Forms.OpenFileDialog lauchProgramDialog;
+		private System.Windows.Forms.OpenFileDialog launchProgramDialog;
 		private System.Windows.Forms.Button register;
 		public System.Windows.Forms.ComboBox colorComboBox;
 		private System.Windows.Forms.Label label6;
@@ -73,7 +73,7 @@ namespace OutlookToFM
 			// The combo lists the OlFlagIcon names in the same order as listOfFlagEnums, so a
 			// selected index also indexes that list. For example, "olRedFlagIcon" shows as "Red".
 			foreach(string w in enumOutlookColors)
-				colorComboBox.Items.Add(w.ToString().Replace("FlagIcon","").Replace("ol",""));
+				colorComboBox.Items.Add(w.Replace("FlagIcon","").Replace("ol",""));
 			// Create and Enumerator
 			System.Array arrayOfEnums = Enum.GetValues(typeof(Microsoft.Office.Interop.Outlook.OlFlagIcon));
 			foreach(object s in arrayOfEnums)
@@ -138,7 +138,7 @@ namespace OutlookToFM
 			this.launchProgram = new System.Windows.Forms.TextBox();
 			this.label5 = new System.Windows.Forms.Label();
 			this.browse = new System.Windows.Forms.Button();
-			this.lauchProgramDialog = new System.Windows.Forms.OpenFileDialog();
+			this.launchProgramDialog = new System.Windows.Forms.OpenFileDialog();
 			this.register = new System.Windows.Forms.Button();
 			this.colorComboBox = new System.Windows.Forms.ComboBox();
 			this.label6 = new System.Windows.Forms.Label();
@@ -459,9 +459,9 @@ namespace OutlookToFM
 			{
 				if(selectedlist.GetSelected(i) && i!=selectedlist.Items.Count-1)
 				{
-					string moveup = (string) selectedlist.Items[i];
+					string movedown = (string) selectedlist.Items[i];
 					selectedlist.Items[i] = selectedlist.Items[i+1];
-					selectedlist.Items[i+1] = moveup;
+					selectedlist.Items[i+1] = movedown;
 					selectedlist.SetSelected(i,false);
 					selectedlist.SetSelected(i+1,true);
 				}
@@ -523,17 +523,17 @@ namespace OutlookToFM
 				for (int i=0; i<settings.ChildNodes[0].ChildNodes.Count; i++)
 				{
 					// Fields are added in document order, not by the number after "Field".
-					string x = settings.ChildNodes[0].ChildNodes[i].Name;
+					string nodeName = settings.ChildNodes[0].ChildNodes[i].Name;
 					string tag = "Field";
 					// First retrieve the tag's value
-					if(x.StartsWith(tag))
+					if(nodeName.StartsWith(tag))
 					{
 						try
 						{
 							// The suffix must parse as an integer. "FieldSeparater" also starts
 							// with "Field", but "Separater" fails the parse and is skipped.
-							string tagval = x.Substring(tag.Length,x.Length-tag.Length);
-							int tagnumber = Convert.ToInt32(tagval);
+							string tagval = nodeName.Substring(tag.Length,nodeName.Length-tag.Length);
+							Convert.ToInt32(tagval);
 							this.selectedlist.Items.Add(settings.ChildNodes[0].ChildNodes[i].Attributes.GetNamedItem("value").Value);
 						}
 						catch
@@ -550,7 +550,7 @@ namespace OutlookToFM
 				nodelist = settings.GetElementsByTagName("licensekey");
 				if(nodelist.Count >0)
 					this.strKeyName = nodelist[0].Attributes.GetNamedItem("value").Value;
-				// get lauch program
+				// get launch program
 				nodelist = settings.GetElementsByTagName("LaunchProgram");
 				if(nodelist.Count >0)
 					this.launchProgram.Text = nodelist[0].Attributes.GetNamedItem("value").Value;
@@ -622,9 +622,9 @@ namespace OutlookToFM
 
 		private void browse_Click(object sender, System.EventArgs e)
 		{
-			lauchProgramDialog.Filter = "FP7 files (*.fp7)|*.fp7|All files (*.*)|*.*";
-			if(DialogResult.OK == lauchProgramDialog.ShowDialog())
-				launchProgram.Text = lauchProgramDialog.FileName;
+			launchProgramDialog.Filter = "FP7 files (*.fp7)|*.fp7|All files (*.*)|*.*";
+			if(DialogResult.OK == launchProgramDialog.ShowDialog())
+				launchProgram.Text = launchProgramDialog.FileName;
 		}
 
 		private void register_Click(object sender, System.EventArgs e)
