@@ -34,7 +34,7 @@ namespace OutlookToFM
 				{
 					// Skipping one frame leaves out this method. File names and line numbers
 					// appear only when symbol files are available.
-					StackTrace m_objStackTrace = new StackTrace(1, true);
+					StackTrace objStackTrace = new StackTrace(1, true);
 					if (excep!=null)
 					{
 						sw.WriteLine("EXCEPTION,{0},{1},{2},{3}",DateTime.Now.ToShortTimeString(), DateTime.Now.ToShortDateString(), strMessage, excep.Message);
@@ -47,9 +47,9 @@ namespace OutlookToFM
 
 					sw.WriteLine( "===Stack Start===" );
 					
-					for (int i = 0; i < m_objStackTrace.FrameCount; i++)
+					for (int i = 0; i < objStackTrace.FrameCount; i++)
 					{
-						StackFrame objStackFrame = m_objStackTrace.GetFrame(i);
+						StackFrame objStackFrame = objStackTrace.GetFrame(i);
 						sw.WriteLine( "F[{0}],M[{1}],L[{2}],C[{3}]",
 							objStackFrame.GetFileName(),
 							objStackFrame.GetMethod().Name,
@@ -78,14 +78,14 @@ namespace OutlookToFM
                 string strLogPath = Environment.GetEnvironmentVariable("TEMP") + @"\OUTLOOK2FMInfo.txt";
                 using (StreamWriter sw = File.AppendText(strLogPath))
                 {
-                    StackTrace m_objStackTrace = new StackTrace(1, true);
+                    StackTrace objStackTrace = new StackTrace(1, true);
                     sw.WriteLine("TRACEINFO,{0},{1},{2}",DateTime.Now.ToShortTimeString(),DateTime.Now.ToShortDateString(), strMessage);
 
                     sw.WriteLine( "===Stack Start===" );
 					
-                    for (int i = 0; i < m_objStackTrace.FrameCount; i++)
+                    for (int i = 0; i < objStackTrace.FrameCount; i++)
                     {
-                        StackFrame objStackFrame = m_objStackTrace.GetFrame(i);
+                        StackFrame objStackFrame = objStackTrace.GetFrame(i);
                         sw.WriteLine( "F[{0}],M[{1}],L[{2}],C[{3}]",
                             objStackFrame.GetFileName(),
                             objStackFrame.GetMethod().Name,
